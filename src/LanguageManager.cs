@@ -1,0 +1,4 @@
+public class LanguageManager : Singleton<LanguageManager>
+{
+    public CaltarelConstants.CaltarelLanguage caltarelLanguage;
+}

@@ -1,0 +1,5 @@
+public class SettingsManager : Singleton<SettingsManager>
+{
+    public bool aISounds;
+    public bool downloadContent = true;
+}
