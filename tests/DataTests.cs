@@ -46,6 +46,7 @@ public class DataTests : SceneTest
     {
         DataManager data = StartScene();
         data.UserDataSessionProcess(DateTime.Now.AddSeconds(-90.7));
+        RunUntil(() => Backend.Store.ContainsKey(licenceKey + "/usersessiondata"));
         data.UserDataSessionProcess(DateTime.Now.AddSeconds(-10));
         RunUntil(() => Backend.Store.TryGetValue(licenceKey + "/usersessiondata", out var s) && s.Contains("\"sure\":10"));
         Assert.Equal(90, data.userData.userSession.list[0].sure);
@@ -59,6 +60,7 @@ public class DataTests : SceneTest
     {
         DataManager data = StartScene();
         data.SetUserCoin(7);
+        RunUntil(() => Backend.Store.ContainsKey(licenceKey + "/usercoindata"));
         data.SetUserCoin(5);
         RunUntil(() => Backend.Store.TryGetValue(licenceKey + "/usercoindata", out var c) && c == "5");
         Assert.Equal("5", Backend.Store[licenceKey + "/usercoindata"]);
