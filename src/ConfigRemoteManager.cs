@@ -115,11 +115,10 @@ public class ConfigRemoteManager : Singleton<ConfigRemoteManager>
         Debug.Log("<color=green>Set Remote Data To Local Data Started!</color>");
         UpdateNumber = remoteConfigs.list.Where(l => l.remote_key == "UpdateNumber").ToList()[0].remote_value;
         Debug.Log("<color=green>UpdateNumber : " + UpdateNumber + "</color>");
-        // Dots are stripped and the remaining digits read as one number. For example, UpdateNumber
-        // "1.2.0" gives 120 and version "1.1.9" gives 119, and since 120 > 119 an update is marked
-        // as required. Both strings must yield digits that fit in a short.
-        short appUpdateNumber = Convert.ToInt16(UpdateNumber.Replace(".", ""));
-        short currentAppVersion = Convert.ToInt16(VersionNumber.Replace(".", ""));
+        // Both are read as dotted version numbers and compared part by part. For example,
+        // UpdateNumber "1.2" is greater than version "1.1.9", so an update is marked as required.
+        Version appUpdateNumber = new Version(UpdateNumber);
+        Version currentAppVersion = new Version(VersionNumber);
         if (appUpdateNumber > currentAppVersion)
         {
             isUpdateRequired = true;

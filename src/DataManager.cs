@@ -186,8 +186,8 @@ public class DataManager : Singleton<DataManager>
     }
 
     /// <summary>
-    /// Needs a saved string under the key and an existing userData. Only the id, content and
-    /// session are copied; userCoin keeps the value userData already has.
+    /// Needs a saved string under the key and an existing userData. The id, content, session and
+    /// coins are copied.
     /// </summary>
     public void LoadUserData()
     {
@@ -198,6 +198,7 @@ public class DataManager : Singleton<DataManager>
         userData.userContent.list = data.userContent.list;
         userData.userSession = data.userSession;
         userData.userSession.list = data.userSession.list;
+        userData.userCoin = data.userCoin;
         Debug.Log("<color=yellow>User Local Data Loaded.</color>");
     }
 

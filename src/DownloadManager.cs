@@ -31,6 +31,7 @@ public class DownloadManager : Singleton<DownloadManager>
     /// fetching and does not raise downloadDone.
     /// </summary>
     private bool breaking;
+    private UnityWebRequest fileRequest;
     private void OnEnable()
     {
         PermissionPanel.permissionDone += StartDownload;
@@ -310,9 +311,10 @@ public class DownloadManager : Singleton<DownloadManager>
 
     IEnumerator DownloadFile(string dosyaUrlYolu, string dosyaHedefYol)
     {
-        var www = new UnityWebRequest(dosyaUrlYolu, "GET");
-        // DownloadHandlerFile writes the response straight to the target path.
-        www.downloadHandler = new DownloadHandlerFile(dosyaHedefYol);
+        var www = fileRequest = new UnityWebRequest(dosyaUrlYolu, "GET");
+        // DownloadHandlerFile writes the response straight to the target path, and removes the
+        // partial file when the request is disposed before it finishes.
+        www.downloadHandler = new DownloadHandlerFile(dosyaHedefYol) { removeFileOnAbort = true };
         yield return www.SendWebRequest();
         if (www.result == UnityWebRequest.Result.Success)
         {
@@ -338,12 +340,14 @@ public class DownloadManager : Singleton<DownloadManager>
 
     public void HideLodingPanel()
     {
-        // Returns early when no panel exists. Otherwise it also sets breaking and stops every
-        // coroutine on this component, which ends any download still in progress.
+        // Returns early when no panel exists. Otherwise it also sets breaking, stops every
+        // coroutine on this component and disposes the file request, which aborts any download
+        // still in progress and removes its partial file.
         if (applicationManager.loadingPanel == null) return;
         Debug.Log("<color=green>Downloading Panel Closed.</color>");
         breaking = true;
         StopAllCoroutines();
+        fileRequest?.Dispose();
         Destroy(applicationManager.loadingPanel);
     }
 }

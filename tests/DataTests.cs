@@ -69,7 +69,7 @@ public class DataTests : SceneTest
     }
 
     [Fact]
-    public void LoadUserDataInALaterRunReadsTheSaveButKeepsTheCoinsInMemory()
+    public void LoadUserDataInALaterRunRestoresTheSave()
     {
         DataManager data = StartScene();
         data.userData.userId = licenceKey;
@@ -81,7 +81,7 @@ public class DataTests : SceneTest
         data.LoadUserData();
         Assert.Equal(licenceKey, data.userData.userId);
         Assert.Equal(30, data.userData.userSession.list.Single().sure);
-        Assert.Equal(2, data.userData.userCoin);
+        Assert.Equal(5, data.userData.userCoin);
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -131,15 +133,26 @@ public class DownloadTests : SceneTest
     }
 
     [Fact]
-    public void HideLodingPanelStopsTheDownloadWithoutDownloadDone()
+    public void HideLodingPanelStopsTheDownloadWithoutDownloadDoneAndRemovesThePartialFile()
     {
-        OnServer(folder + "/a1.png", "picture");
-        OnServer(folder + "/a2.png", "picture");
+        // A server that sends the first part of a file, then stalls.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task.Run(async () =>
+        {
+            using TcpClient client = await listener.AcceptTcpClientAsync();
+            await client.GetStream().WriteAsync(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100\r\n\r\npart"));
+            await Task.Delay(10000);
+        });
         DownloadManager download = StartScene(new RemoteManager.TableData { resim = "a1" }, new RemoteManager.TableData { resim = "a2" });
+        CaltarelConstants.serverAddress = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
         download.CreateDownloadList();
+        RunUntil(() => File.Exists(OnDevice("a1.png")));
         download.HideLodingPanel();
         RunFrames(50);
+        listener.Stop();
         Assert.True(scene.applicationManager.loadingPanel == null);
+        Assert.False(File.Exists(OnDevice("a1.png")));
         Assert.False(File.Exists(OnDevice("a2.png")));
         Assert.Equal((0, 0), (done, failed));
     }

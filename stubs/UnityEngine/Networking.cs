@@ -18,6 +18,7 @@ namespace UnityEngine.Networking
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         static readonly HttpClient client = new();
+        readonly CancellationTokenSource abort = new();
         readonly string url;
         readonly string method;
         HttpContent content;
@@ -40,8 +41,8 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = content });
-                downloadHandler?.Receive(await response.Content.ReadAsByteArrayAsync());
+                using var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod(method), url) { Content = content }, HttpCompletionOption.ResponseHeadersRead, abort.Token);
+                if (downloadHandler != null) await downloadHandler.Receive(await response.Content.ReadAsStreamAsync(abort.Token), abort.Token);
                 error = response.IsSuccessStatusCode ? null : "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
             }
@@ -52,7 +53,12 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Dispose() => content?.Dispose();
+        // Aborts a request still in progress.
+        public void Dispose()
+        {
+            abort.Cancel();
+            content?.Dispose();
+        }
     }
 
     public abstract class DownloadHandler
@@ -61,7 +67,12 @@ namespace UnityEngine.Networking
 
         public string text => data == null ? "" : System.Text.Encoding.UTF8.GetString(data);
 
-        internal virtual void Receive(byte[] body) => data = body;
+        internal virtual async Task Receive(Stream body, CancellationToken token)
+        {
+            var buffer = new MemoryStream();
+            await body.CopyToAsync(buffer, token);
+            data = buffer.ToArray();
+        }
     }
 
     public class DownloadHandlerBuffer : DownloadHandler
@@ -78,6 +89,20 @@ namespace UnityEngine.Networking
             this.path = path;
         }
 
-        internal override void Receive(byte[] body) => File.WriteAllBytes(path, body);
+        public bool removeFileOnAbort { get; set; }
+
+        internal override async Task Receive(Stream body, CancellationToken token)
+        {
+            try
+            {
+                using var file = File.Create(path);
+                await body.CopyToAsync(file, token);
+            }
+            catch (OperationCanceledException) when (removeFileOnAbort)
+            {
+                File.Delete(path);
+                throw;
+            }
+        }
     }
 }
