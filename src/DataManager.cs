@@ -97,7 +97,6 @@ public class DataManager : Singleton<DataManager>
         form.AddField(CaltarelConstants.userDataField, data);
         UnityWebRequest web = UnityWebRequest.Post(url, form);
         yield return web.SendWebRequest();
-        string r = web.downloadHandler.text;
         if (web.result == UnityWebRequest.Result.Success)
         {
             Debug.Log("<color=yellow>UserData Lesson Content SYNC Done.</color>");
@@ -139,7 +138,6 @@ public class DataManager : Singleton<DataManager>
         form.AddField(CaltarelConstants.userSessionDataField, data);
         UnityWebRequest web = UnityWebRequest.Post(url, form);
         yield return web.SendWebRequest();
-        string r = web.downloadHandler.text;
         if (web.result == UnityWebRequest.Result.Success)
         {
             Debug.Log("<color=yellow>UserData Session SYNC Done.</color>");
