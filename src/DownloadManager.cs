@@ -143,7 +143,6 @@ public class DownloadManager : Singleton<DownloadManager>
 
     public void DownloadVirtualFiles()
     {
-        downloadList = new List<CaltarelConstants.FileClass>();
         // downloadList is pointed at the virtual list itself, so both fields then share one list
         // object.
         downloadList = virtualDownloadList;
@@ -154,7 +153,6 @@ public class DownloadManager : Singleton<DownloadManager>
     {
         Helpers.SetDirectoryPath(menuManager.klasorAdi);
         // Attributes for files
-        string dosyaIsmi = dosyaadi;
         string dosyaAdiUzantili = string.Empty;
         string dosyaHedefYol = string.Empty;
         string dosyaUrlYolu = string.Empty;
@@ -194,12 +192,12 @@ public class DownloadManager : Singleton<DownloadManager>
         // logged and skipped.
         if (!IsInsideFolder(Helpers.devicePath, dosyaHedefYol))
         {
-            Debug.Log("<color=red>" + dosyaIsmi + " indirilemedi</color>");
+            Debug.Log("<color=red>" + dosyaadi + " indirilemedi</color>");
             return;
         }
         CaltarelConstants.FileClass tempFile = new CaltarelConstants.FileClass
         {
-            isim = dosyaIsmi,
+            isim = dosyaadi,
             kaynak = dosyaUrlYolu,
             hedef = dosyaHedefYol
         };
