@@ -52,7 +52,7 @@ public abstract class SceneTest : IDisposable
             rows[key] = value;
         }
         var list = rows.Select(r => new { remote_key = r.Key, remote_value = r.Value });
-        File.WriteAllText(dataFile, JsonSerializer.Serialize(new Dictionary<string, object> { ["tr"] = list }));
+        File.WriteAllText(dataFile, JsonSerializer.Serialize(new Dictionary<string, object> { [CaltarelConstants.dbPrefix] = list }));
     }
 
     protected static string ClosedAddress()
